@@ -32,7 +32,7 @@ namespace SelsaRen.Manage.ConsoleApp
                 }
             }
             catch (Exception exc) { Logger.Exception(exc); }
-            finally { Misc.Console.Out.Flush(); }
+            finally { SelsaRen.Common.Misc.Console.Out.Flush(); }
 
             // Always returns 0, even when an exception was logged, and Main discards the value
             // anyway.

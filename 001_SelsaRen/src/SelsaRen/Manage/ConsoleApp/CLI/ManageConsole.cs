@@ -218,7 +218,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 				// Set compression only if it's different to the default value
 				command.Compression=(m_cliSwitches.CompressionType.StringValue.ToLower()=="enabled") ? BackupCompression.Compress : BackupCompression.NoCompress;
 
-			if ((m_cliSwitches.EncryptionAlghoritm.IsApplied)&&(m_cliSwitches.EncryptionType.IsApplied)&&(!m_cliSwitches.EncryptorName.IsApplied))
+			if ((m_cliSwitches.EncryptionAlghoritm.IsApplied)&&(m_cliSwitches.EncryptionType.IsApplied)&&(m_cliSwitches.EncryptorName.IsApplied))
 			{
 				command.EncryptionAlghoritm=GetEncryptionAlghoritm(m_cliSwitches.EncryptionAlghoritm.StringValue);
 				command.EncryptorType=GetEncryptorType(m_cliSwitches.EncryptionType.StringValue);
@@ -455,7 +455,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 			jobs.Add(new JobInfo() { InstanceAddress=source.Server, Command=source,Schedule=ExtractScheduleInfo(), Notification=ExtractNotificationInfo()});
 
 			// Add destination command job
-			jobs.Add(new JobInfo() { InstanceAddress=destination.Server, Command=destination,Schedule=ExtractScheduleInfo(), Notification=ExtractNotificationInfo()});
+			jobs.Add(new JobInfo() { InstanceAddress=destination.Server, Command=destination,Schedule=ExtractScheduleInfo(true), Notification=ExtractNotificationInfo()});
 
 			// Process the command(s) - scheduled or inmediate execute
 			ProcessCommand(controller, jobs);
@@ -1065,9 +1065,9 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 			string disconnectArg=ExtractStringArgumentValue(destArgs, new string[] {"dc:", "disconn:"}, CliStrings.LogShippingOptions);
 			string datafoldersArgs=string.Empty;
 			string logFilesArgs=string.Empty;
-			// Data and log folder entries are read only when exactly six destination arguments are
-			// given. Otherwise both stay empty.
-			if (m_cliSwitches.LogShippingDestinations.StringArray.Length==6)
+			// Data and log folder entries are read only when exactly seven destination arguments
+			// are given, the five above and both folders. Otherwise both stay empty.
+			if (m_cliSwitches.LogShippingDestinations.StringArray.Length==7)
 			{
 				datafoldersArgs=ExtractPath(destArgs, new string[] {"dff:", "datafolders:"}, CliStrings.LogShippingOptions);
 				logFilesArgs=ExtractPath(destArgs, new string[] {"lff:", "logfilesfolders:"}, CliStrings.LogShippingOptions);
@@ -1305,14 +1305,15 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 				WriteLine("Policy encryptors are not set");
 		}
 
-		private ScheduleInfo ExtractScheduleInfo()
+		private ScheduleInfo ExtractScheduleInfo(bool restoreSchedule=false)
 		{
 			// When several scheduler switches are applied, BackupScheduler wins over
-			// RestoreScheduler, which wins over Scheduler.
+			// RestoreScheduler, which wins over Scheduler. The restore job of log shipping passes
+			// restoreSchedule, so BackupScheduler is skipped for it.
 			if ((m_cliSwitches.Scheduler.IsApplied)||(m_cliSwitches.BackupScheduler.IsApplied)||(m_cliSwitches.RestoreScheduler.IsApplied))
 			{
 				string[] args=null;
-				if (m_cliSwitches.BackupScheduler.IsApplied)
+				if ((m_cliSwitches.BackupScheduler.IsApplied)&&(!restoreSchedule))
 					args=m_cliSwitches.BackupScheduler.StringArray;
 				else if (m_cliSwitches.RestoreScheduler.IsApplied)
 					args=m_cliSwitches.RestoreScheduler.StringArray;
