@@ -2,7 +2,8 @@
 // SQL Servers; it is not rebuilt here. It answers the calls of CentralController on a loopback
 // port from a data file (agents with their servers and databases, policies, earlier alerts) and
 // from what it is sent: scheduled jobs are kept and listed, and an executed command is recorded
-// as an alert and answered. Nothing runs on any SQL Server.
+// as an alert and answered. Nothing runs on any SQL Server. Given the address of a central
+// repository database, it also writes its CRD configuration file naming that database.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,11 +36,14 @@ namespace SelsaRen.Stubs.Dispatcher
         private static readonly List<JobInfo> m_jobs = new List<JobInfo>();
 
         /// <summary>
-        /// Dispatcher.exe port datafile: serves http://127.0.0.1:port/ until killed.
+        /// Dispatcher.exe port datafile [crdaddress]: serves http://127.0.0.1:port/ until killed.
         /// </summary>
         private static void Main(string[] args)
         {
             m_data = GenericDataContractSerializer.FromByteArray<DispatcherData>(File.ReadAllBytes(args[1]));
+            if (args.Length > 2)
+                WriteCrdConfiguration(args[2]);
+
             var listener = new HttpListener();
             string prefix = string.Format("http://127.0.0.1:{0}/", args[0]);
             listener.Prefixes.Add(prefix);
@@ -88,6 +92,23 @@ namespace SelsaRen.Stubs.Dispatcher
                 default:
                     throw new NotSupportedException(call);
             }
+        }
+
+        /// <summary>
+        /// Names the CRD database on the SQL Server at the address, such as "127.0.0.1,14330", in
+        /// the dispatcher's CRD configuration file.
+        /// </summary>
+        private static void WriteCrdConfiguration(string sqlAddress)
+        {
+            var crd = new SqlConnectionInfo
+            {
+                InstanceAddress = new SqlInstanceAddress { InstanceName = "CRD", SqlAddress = sqlAddress },
+                DatabaseName = "CRD",
+                UserName = "sa",
+                Password = "sa"
+            };
+            Directory.CreateDirectory(Path.GetDirectoryName(Utils.DispatcherCrdConfig));
+            GenericDataContractSerializer.SerializeEncrypted(new List<SqlConnectionInfo> { crd }, Utils.DispatcherCrdConfig);
         }
 
         /// <summary>
