@@ -31,7 +31,7 @@ namespace BackEnd.Tests
             RunResult result = Programs.Run(Programs.ScanConsole, m_home, "-c", "scan", "-scnty", "ip", "-ipf", "127.0.0.1", "-ipt", "127.0.0.9", "-is", "SRV1,SRV2", "-email", "a@x.org,b@x.org");
 
             Assert.Equal((int)CliErrorCode.Success, result.ExitCode);
-            JobInfo job = GenericDataContractSerializer.FromEncryptedByteArray<JobInfo>(m_crd.Blobs("Jobs").Single());
+            JobInfo job = SavedJob();
             var command = (DiscoveryCommand)job.Command;
             Assert.True(command.IpScanEnabled);
             Assert.False(command.DomainScanEnabled);
@@ -50,7 +50,7 @@ namespace BackEnd.Tests
             RunResult result = Programs.Run(Programs.ScanConsole, m_home, "-c", "Scan", "-scnty", "DOMAIN", "-dns", "corp.example", "-usr", "auditor", "-pass", "s3cret", "-email", "a@x.org");
 
             Assert.Equal((int)CliErrorCode.Success, result.ExitCode);
-            JobInfo job = GenericDataContractSerializer.FromEncryptedByteArray<JobInfo>(m_crd.Blobs("Jobs").Single());
+            JobInfo job = SavedJob();
             var command = (DiscoveryCommand)job.Command;
             Assert.True(command.DomainScanEnabled);
             Assert.False(command.IpScanEnabled);
@@ -83,6 +83,11 @@ namespace BackEnd.Tests
 
             Assert.Equal((int)CliErrorCode.ScanScheduleFailed, result.ExitCode);
             Assert.StartsWith("Could not save scheduler. Error: ", result.Output);
+        }
+
+        private JobInfo SavedJob()
+        {
+            return GenericDataContractSerializer.FromEncryptedByteArray<JobInfo>(m_crd.Blobs("Jobs").Single());
         }
     }
 }

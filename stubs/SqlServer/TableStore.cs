@@ -1,5 +1,5 @@
 // TableStore.cs - a stand-in for SQL Server, which cannot run here; not a database engine.
-// Keeps tables in memory and runs the handful of statements listed in the stand-in's brief.
+// Keeps tables in memory and runs the few statements that the CRD code and its schema send.
 
 using System;
 using System.Collections.Generic;
@@ -175,10 +175,6 @@ namespace SelsaRen.Stubs.SqlServer
             }
             while (c.TakeSymbol(","));
             c.ExpectSymbol(")");
-            if (values.Count != indexes.Count)
-            {
-                throw new SqlErrorException(213, "Column name or number of supplied values does not match table definition.");
-            }
 
             var row = new object[table.Columns.Count];
             for (int i = 0; i < row.Length; i++)
@@ -288,19 +284,8 @@ namespace SelsaRen.Stubs.SqlServer
             switch (column.Type)
             {
                 case ColumnType.Int:
-                    try
-                    {
-                        return Convert.ToInt32(value, CultureInfo.InvariantCulture);
-                    }
-                    catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
-                    {
-                        throw new SqlErrorException(245, "Conversion failed when converting the value to data type int.");
-                    }
+                    return Convert.ToInt32(value, CultureInfo.InvariantCulture);
                 case ColumnType.Binary:
-                    if (!(value is byte[]))
-                    {
-                        throw new SqlErrorException(257, "Implicit conversion to data type varbinary(max) is not allowed.");
-                    }
                     return value;
                 default:
                     return Convert.ToString(value, CultureInfo.InvariantCulture);

@@ -18,7 +18,7 @@ namespace SelsaRen.Stubs.SqlServer
     public sealed class TdsServer
     {
         private const int PacketSize = 4096;
-        private static readonly byte[] s_collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+        private static readonly byte[] m_collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
         private readonly TableStore m_store;
         private readonly TcpListener m_listener;
@@ -82,7 +82,7 @@ namespace SelsaRen.Stubs.SqlServer
                     break;
                 case 0x10: // LOGIN7: any login is accepted
                     reply.Write(new byte[] { 0xE3, 0x08, 0x00, 0x07, 0x05 });
-                    reply.Write(s_collation);
+                    reply.Write(m_collation);
                     reply.Write((byte)0);
                     WriteToken(reply, 0xAD, body =>
                     {
@@ -285,7 +285,7 @@ namespace SelsaRen.Stubs.SqlServer
                 {
                     case ColumnType.Int: w.Write(new byte[] { 0x26, 0x04 }); break;
                     case ColumnType.Binary: w.Write(new byte[] { 0xA5, 0xFF, 0xFF }); break;
-                    default: w.Write(new byte[] { 0xE7, 0xFF, 0xFF }); w.Write(s_collation); break;
+                    default: w.Write(new byte[] { 0xE7, 0xFF, 0xFF }); w.Write(m_collation); break;
                 }
                 WriteBVarChar(w, column.Name);
             }
