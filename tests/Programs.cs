@@ -91,17 +91,27 @@ namespace BackEnd.Tests
     /// </summary>
     public sealed class StandIn : IDisposable
     {
-        private readonly Process m_process;
+        private Process m_process;
 
+        /// <summary>
+        /// Starts the stand-in; when another process took the free port before it, on another.
+        /// </summary>
         /// <param name="program">Dispatcher.exe or SqlServer.exe.</param>
         /// <param name="dataFile">Its data or schema file, from the repository root.</param>
         public StandIn(string program, string dataFile)
         {
-            Port = Programs.FreePort();
-            m_process = Programs.Start(program, null, new[] { Port.ToString(), Path.Combine(Programs.RepositoryRoot, dataFile) });
-            string line = m_process.StandardOutput.ReadLine();
-            if (line == null || !line.StartsWith("Listening"))
-                throw new InvalidOperationException(program + " did not start: " + line);
+            for (int attempt = 1; ; attempt++)
+            {
+                Port = Programs.FreePort();
+                m_process = Programs.Start(program, null, new[] { Port.ToString(), Path.Combine(Programs.RepositoryRoot, dataFile) });
+                string line = m_process.StandardOutput.ReadLine();
+                if (line != null && line.StartsWith("Listening"))
+                    return;
+
+                m_process.WaitForExit();
+                if (attempt == 3)
+                    throw new InvalidOperationException(program + " did not start: " + line);
+            }
         }
 
         public int Port { get; private set; }
