@@ -41,10 +41,9 @@ namespace BackEnd.Tests
         /// </summary>
         public void Execute(string sql, object value)
         {
-            using (var connection = new SqlConnection(string.Format("Data Source=127.0.0.1,{0};User ID=sa;Password=secret", m_server.Port)))
+            using (SqlConnection connection = Open())
             using (var command = new SqlCommand(sql, connection))
             {
-                connection.Open();
                 command.Parameters.AddWithValue("@value", value);
                 command.ExecuteNonQuery();
             }
@@ -53,10 +52,9 @@ namespace BackEnd.Tests
         public List<byte[]> Blobs(string table)
         {
             var blobs = new List<byte[]>();
-            using (var connection = new SqlConnection(string.Format("Data Source=127.0.0.1,{0};User ID=sa;Password=secret", m_server.Port)))
+            using (SqlConnection connection = Open())
             using (var command = new SqlCommand("SELECT Data FROM " + table, connection))
             {
-                connection.Open();
                 using (SqlDataReader reader = command.ExecuteReader())
                 {
                     while (reader.Read())
@@ -66,6 +64,13 @@ namespace BackEnd.Tests
                 }
             }
             return blobs;
+        }
+
+        private SqlConnection Open()
+        {
+            var connection = new SqlConnection(string.Format("Data Source=127.0.0.1,{0};User ID=sa;Password=secret", m_server.Port));
+            connection.Open();
+            return connection;
         }
 
         /// <summary>
