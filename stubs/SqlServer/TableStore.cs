@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 
 namespace SelsaRen.Stubs.SqlServer
 {
@@ -13,8 +12,7 @@ namespace SelsaRen.Stubs.SqlServer
     public enum ColumnType
     {
         Int,
-        Binary,
-        Text
+        Binary
     }
 
     /// <summary>A column of a table or of a result set.</summary>
@@ -114,7 +112,6 @@ namespace SelsaRen.Stubs.SqlServer
                 {
                     case "INT": column.Type = ColumnType.Int; break;
                     case "VARBINARY": column.Type = ColumnType.Binary; break;
-                    case "NVARCHAR": column.Type = ColumnType.Text; break;
                     default: throw Cursor.Syntax(type);
                 }
                 if (c.TakeSymbol("("))
@@ -141,7 +138,7 @@ namespace SelsaRen.Stubs.SqlServer
                     {
                         c.ExpectWord("NULL");
                     }
-                    else if (!c.TakeWord("NULL"))
+                    else
                     {
                         break;
                     }
@@ -186,7 +183,7 @@ namespace SelsaRen.Stubs.SqlServer
             }
             for (int i = 0; i < indexes.Count; i++)
             {
-                row[indexes[i]] = Coerce(values[i], table.Columns[indexes[i]]);
+                row[indexes[i]] = values[i];
             }
             table.Rows.Add(row);
             return new StatementResult { RowCount = 1, Command = 0xC3 };
@@ -195,19 +192,14 @@ namespace SelsaRen.Stubs.SqlServer
         private StatementResult Select(Cursor c)
         {
             var names = new List<string>();
-            if (!c.TakeSymbol("*"))
+            do
             {
-                do
-                {
-                    names.Add(c.Name());
-                }
-                while (c.TakeSymbol(","));
+                names.Add(c.Name());
             }
+            while (c.TakeSymbol(","));
             c.ExpectWord("FROM");
             Table table = FindTable(c.Name());
-            List<int> indexes = names.Count == 0
-                ? Enumerable.Range(0, table.Columns.Count).ToList()
-                : names.Select(table.IndexOf).ToList();
+            List<int> indexes = names.Select(table.IndexOf).ToList();
             Func<object[], bool> where = Where(c, table);
 
             var rows = table.Rows.Where(where).Select(row => indexes.Select(i => row[i]).ToArray()).ToList();
@@ -229,7 +221,7 @@ namespace SelsaRen.Stubs.SqlServer
             {
                 int index = table.IndexOf(c.Name());
                 c.ExpectSymbol("=");
-                assignments.Add(new KeyValuePair<int, object>(index, Coerce(c.Value(), table.Columns[index])));
+                assignments.Add(new KeyValuePair<int, object>(index, c.Value()));
             }
             while (c.TakeSymbol(","));
             Func<object[], bool> where = Where(c, table);
@@ -255,9 +247,8 @@ namespace SelsaRen.Stubs.SqlServer
             }
             int index = table.IndexOf(c.Name());
             c.ExpectSymbol("=");
-            Column column = table.Columns[index];
-            object value = Coerce(c.Value(), column);
-            return row => AreEqual(row[index], value, column.Type);
+            object value = c.Value();
+            return row => value.Equals(row[index]);
         }
 
         private Table FindTable(string name)
@@ -272,50 +263,12 @@ namespace SelsaRen.Stubs.SqlServer
 
         #endregion
 
-        #region Values
-
-        /// <summary>Converts a literal or parameter value to the stored form of a column.</summary>
-        private static object Coerce(object value, Column column)
-        {
-            if (value == null)
-            {
-                return null;
-            }
-            switch (column.Type)
-            {
-                case ColumnType.Int:
-                    return Convert.ToInt32(value, CultureInfo.InvariantCulture);
-                case ColumnType.Binary:
-                    return value;
-                default:
-                    return Convert.ToString(value, CultureInfo.InvariantCulture);
-            }
-        }
-
-        /// <summary>SQL equality: NULL never matches; text compares case-insensitively.</summary>
-        private static bool AreEqual(object stored, object value, ColumnType type)
-        {
-            if (stored == null || value == null)
-            {
-                return false;
-            }
-            switch (type)
-            {
-                case ColumnType.Int: return (int)stored == (int)value;
-                case ColumnType.Binary: return ((byte[])stored).SequenceEqual((byte[])value);
-                default: return string.Equals((string)stored, (string)value, StringComparison.OrdinalIgnoreCase);
-            }
-        }
-
-        #endregion
-
         #region Tokens
 
         private enum TokenKind
         {
             Word,
             Number,
-            String,
             Parameter,
             Symbol,
             End
@@ -327,7 +280,7 @@ namespace SelsaRen.Stubs.SqlServer
             public string Text;
         }
 
-        /// <summary>Splits statement text into words, numbers, string literals, @parameters and symbols.</summary>
+        /// <summary>Splits statement text into words, numbers, @parameters and symbols.</summary>
         private static List<Token> Tokenize(string sql)
         {
             var tokens = new List<Token>();
@@ -339,37 +292,6 @@ namespace SelsaRen.Stubs.SqlServer
                 if (char.IsWhiteSpace(ch))
                 {
                     i++;
-                    continue;
-                }
-                if ((ch == 'N' || ch == 'n') && i + 1 < sql.Length && sql[i + 1] == '\'')
-                {
-                    ch = sql[++i];
-                }
-                if (ch == '\'')
-                {
-                    var text = new StringBuilder();
-                    while (true)
-                    {
-                        i++;
-                        if (i >= sql.Length)
-                        {
-                            throw new SqlErrorException(105, "Unclosed quotation mark after the character string '" + text + "'.");
-                        }
-                        if (sql[i] == '\'')
-                        {
-                            if (i + 1 < sql.Length && sql[i + 1] == '\'')
-                            {
-                                i++;
-                            }
-                            else
-                            {
-                                break;
-                            }
-                        }
-                        text.Append(sql[i]);
-                    }
-                    i++;
-                    tokens.Add(new Token { Kind = TokenKind.String, Text = text.ToString() });
                     continue;
                 }
                 TokenKind kind;
@@ -464,21 +386,19 @@ namespace SelsaRen.Stubs.SqlServer
                 return token.Text;
             }
 
-            /// <summary>Reads an integer, a string literal, NULL or a parameter.</summary>
+            /// <summary>Reads an integer or a parameter.</summary>
             public object Value()
             {
                 Token token = Next();
                 switch (token.Kind)
                 {
                     case TokenKind.Number:
-                        long number;
-                        if (!long.TryParse(token.Text, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out number))
+                        int number;
+                        if (!int.TryParse(token.Text, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out number))
                         {
                             throw Syntax(token);
                         }
-                        return number >= int.MinValue && number <= int.MaxValue ? (object)(int)number : number;
-                    case TokenKind.String:
-                        return token.Text;
+                        return number;
                     case TokenKind.Parameter:
                         object value;
                         if (!m_parameters.TryGetValue(token.Text.Substring(1), out value))
@@ -487,10 +407,6 @@ namespace SelsaRen.Stubs.SqlServer
                         }
                         return value;
                     default:
-                        if (token.Kind == TokenKind.Word && string.Equals(token.Text, "NULL", StringComparison.OrdinalIgnoreCase))
-                        {
-                            return null;
-                        }
                         throw Syntax(token);
                 }
             }

@@ -191,16 +191,8 @@ namespace SelsaRen.Stubs.SqlServer
             {
                 case 0x26: // INTN
                 {
-                    int length = message[pos + 1];
-                    pos += 2 + length;
-                    switch (length)
-                    {
-                        case 0: return null;
-                        case 1: return (int)message[pos - 1];
-                        case 2: return (int)BitConverter.ToInt16(message, pos - 2);
-                        case 4: return BitConverter.ToInt32(message, pos - 4);
-                        default: return BitConverter.ToInt64(message, pos - 8);
-                    }
+                    pos += 6; // max length and length (both 4), then the value
+                    return BitConverter.ToInt32(message, pos - 4);
                 }
                 case 0xA5: // BIGVARBINARY
                 case 0xE7: // NVARCHAR
@@ -285,7 +277,6 @@ namespace SelsaRen.Stubs.SqlServer
                 {
                     case ColumnType.Int: w.Write(new byte[] { 0x26, 0x04 }); break;
                     case ColumnType.Binary: w.Write(new byte[] { 0xA5, 0xFF, 0xFF }); break;
-                    default: w.Write(new byte[] { 0xE7, 0xFF, 0xFF }); w.Write(m_collation); break;
                 }
                 WriteBVarChar(w, column.Name);
             }
@@ -303,7 +294,7 @@ namespace SelsaRen.Stubs.SqlServer
                         }
                         continue;
                     }
-                    byte[] data = row[i] is string ? Encoding.Unicode.GetBytes((string)row[i]) : (byte[])row[i];
+                    byte[] data = (byte[])row[i];
                     if (data == null)
                     {
                         w.Write(ulong.MaxValue);

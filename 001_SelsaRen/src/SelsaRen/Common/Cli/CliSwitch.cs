@@ -26,11 +26,6 @@ namespace SelsaRen.Common.Cli
         /// </summary>
         public bool IsApplied { get; private set; }
 
-        /// <summary>
-        /// The parsed value of the switch.
-        /// </summary>
-        public abstract object Value { get; }
-
         internal bool HasName(string name)
         {
             return string.Equals(name, ShortName, StringComparison.OrdinalIgnoreCase) ||
@@ -79,11 +74,6 @@ namespace SelsaRen.Common.Cli
 
         public string StringValue { get; private set; }
 
-        public override object Value
-        {
-            get { return StringValue; }
-        }
-
         protected override void SetValues(List<string> values)
         {
             StringValue = SingleValue(values);
@@ -108,7 +98,7 @@ namespace SelsaRen.Common.Cli
         /// <summary>
         /// The values joined with a space.
         /// </summary>
-        public override object Value
+        public object Value
         {
             get { return StringArray == null ? null : string.Join(" ", StringArray); }
         }
@@ -132,11 +122,6 @@ namespace SelsaRen.Common.Cli
 
         public bool BooleanValue { get; private set; }
 
-        public override object Value
-        {
-            get { return BooleanValue; }
-        }
-
         protected override void SetValues(List<string> values)
         {
             bool value = true;
@@ -159,11 +144,6 @@ namespace SelsaRen.Common.Cli
         }
 
         public int IntegerValue { get; private set; }
-
-        public override object Value
-        {
-            get { return IntegerValue; }
-        }
 
         protected override void SetValues(List<string> values)
         {
