@@ -135,7 +135,7 @@ namespace BackEnd.Tests
                 "Command [Action:Restore | SQLServer:SQL2 | Database:salescopy]: Executed successfully",
                 "Command [Action:Log shipping backup | SQLServer:SQL1 | Database:Sales]: Scheduled successfully",
                 "Command [Action:Log shipping restore | SQLServer:SQL2 | Database:salescopy]: Scheduled successfully"
-            }, Lines("-c", "ls", "-tls", "s:SQL1", "db:sales", "l:/ls/local", "nl:/ls/share",
+            }, Lines("-c", "ls", "-tls", "s:SQL1", "db:sales", "nl:/ls/share", "l:/ls/local",
                 "-tld", "s:SQL2", "db:SalesCopy", "rc:ro", "l:/ls/restore", "dc:true", "dff:/data", "lff:/log",
                 "-bsch", "daily", "e:1", "ev", "hh:0", "mm:15", "shh:0", "smm:0", "sss:0", "ehh:23", "emm:59", "ess:0",
                 "-rsch", "weekly", "e:1", "wd:mon,fri", "oat", "hh:6", "mm:0", "ss:0"));
@@ -143,6 +143,7 @@ namespace BackEnd.Tests
             List<JobInfo> jobs = Jobs();
             Assert.StartsWith("Every 1 day(s), every 00:15:00 from 00:00:00 to 23:59:00", jobs[0].Schedule.Description);
             Assert.StartsWith("Every 1 week(s) on Monday, Friday, once at 06:00:00", jobs[1].Schedule.Description);
+            Assert.Equal("/ls/local", ((LogShippingBackupCommand)jobs[0].Command).LocalFolderLocation);
             var restore = (LogShippingRestoreCommand)jobs[1].Command;
             Assert.Equal("SQL1", restore.SourceServer.InstanceName);
             Assert.Equal("Sales", restore.SourceDatabase);
@@ -184,6 +185,8 @@ namespace BackEnd.Tests
             List<string> recent = Lines("-c", "prn", "alerts", "-fi", "lnd:1", "netp:1");
             Assert.Contains("Alerts [total number: 2]:", recent);
             Assert.Equal(new[] { "Inventory" }, recent.Where(line => line.StartsWith("| SUCCESS")).Select(line => line.Split('|')[3].Trim()));
+            Assert.Contains("Alerts [total number: 2]:", Lines("-c", "prn", "alerts", "-fi", "lnd:1"));
+            Assert.Equal(new[] { "Inventory" }, Lines("-c", "prn", "alerts", "-fi", "netp:1").Where(line => line.StartsWith("| SUCCESS")).Select(line => line.Split('|')[3].Trim()));
         }
 
         [Fact]
@@ -207,9 +210,9 @@ namespace BackEnd.Tests
         }
 
         [Theory]
-        [InlineData("Every 1 month(s) on day 15, once at 22:00:00, from 2030-01-01 to 2030-12-31", "monthly", "e:1", "od:15", "oat", "hh:22", "mm:0", "ss:0", "sdd:1", "smm:1", "syyyy:2030", "edd:31", "emm:12", "eyyyy:2030")]
-        [InlineData("Every 3 month(s) on the Last Sunday, every 02:00:00 from 01:00:00 to 05:00:00, from ", "monthly", "e:3", "on:last,sun", "ev", "hh:2", "mm:0", "shh:1", "sss:0", "ehh:5", "emm:0", "ess:0")]
-        [InlineData("Once on 2031-02-03 04:05:06", "once", "dd:3", "month:2", "yyyy:2031", "hh:4", "minutes:5", "ss:6")]
+        [InlineData("Every 1 month(s) on day 15, once at 22:00:00, from 2030-01-01 to 2030-12-31", "monthly", "e:1", "od:15", "oat", "hh:22", "mm:0", "ss:0", "sdd:1", "smo:1", "syyyy:2030", "edd:31", "emo:12", "eyyyy:2030")]
+        [InlineData("Every 3 month(s) on the Last Sunday, every 02:00:00 from 01:30:00 to 05:00:00, from 2030-03-01", "monthly", "e:3", "on:last,sun", "ev", "shh:1", "smm:30", "sss:0", "ehh:5", "emm:0", "ess:0", "hh:2", "mm:0", "sdd:1", "smo:3", "syyyy:2030")]
+        [InlineData("Once on 2031-02-03 04:05:06", "once", "dd:3", "mo:2", "yyyy:2031", "hh:4", "mm:5", "ss:6")]
         public void SchedulerKinds(string description, params string[] scheduler)
         {
             Lines(new[] { "-c", "backup", "-s", "SQL1", "-dbs", "HR", "-sch" }.Concat(scheduler).ToArray());
@@ -221,7 +224,7 @@ namespace BackEnd.Tests
         public void SchedulerEndingBeforeItStartsIsRefused()
         {
             Assert.Equal(new[] { "End date should be greater than start date" },
-                Lines("-c", "backup", "-s", "SQL1", "-dbs", "HR", "-sch", "weekly", "e:1", "wd:mon", "oat", "hh:1", "mm:0", "ss:0", "edd:1", "emm:1", "eyyyy:2020"));
+                Lines("-c", "backup", "-s", "SQL1", "-dbs", "HR", "-sch", "weekly", "e:1", "wd:mon", "oat", "hh:1", "mm:0", "ss:0", "edd:1", "emo:1", "eyyyy:2020"));
             Assert.Empty(Jobs());
         }
 

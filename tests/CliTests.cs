@@ -32,7 +32,8 @@ namespace BackEnd.Tests
                 Assert.Contains(title, result.Output);
             }
             Assert.Contains("-scnty, -scantype", result.Output);
-            AssertEverySwitchHasHelp(result.Output, 10);
+            Assert.Contains("-sch, -scheduler", result.Output);
+            AssertEverySwitchHasHelp(result.Output, 11);
         }
 
         [Theory]

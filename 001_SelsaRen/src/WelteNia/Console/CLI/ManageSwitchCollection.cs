@@ -40,8 +40,8 @@ namespace WelteNia.Console.CLI
             ScanOptions.Add(ImportedServers);
 
             SchedulerOptions = AddCategory("SchedulerOptions", CLIStrings.SchedulerOptions);
-            // This switch is created but is not added to SchedulerOptions.
             Scheduler = new CliStringSwitch("sch", "scheduler", CLIStrings.HelpScheduler);
+            SchedulerOptions.Add(Scheduler);
 
             EmailOptions = AddCategory("EmailOptions", "Email options:");
             Subject = new CliStringSwitch("sub", "subject", "Test message subject");

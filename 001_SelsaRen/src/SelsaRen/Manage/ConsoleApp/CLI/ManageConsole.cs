@@ -594,8 +594,9 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 				try
 				{
 					// A bad element count is logged and ignored, and the table falls back to
-					// printing everything.
-					numberOfElements=ExtractIntegerArgumentValue(m_cliSwitches.Filter.StringArray, new string[] {"netp:", "numeletoprint:"}, CliStrings.PrinterOptions);
+					// printing everything. A missing count leaves it null.
+					if (m_cliSwitches.Filter.StringArray.Any(item => (item.StartsWith("netp:"))||(item.StartsWith("numeletoprint:"))))
+						numberOfElements=ExtractIntegerArgumentValue(m_cliSwitches.Filter.StringArray, new string[] {"netp:", "numeletoprint:"}, CliStrings.PrinterOptions);
 					// The element count must be at least one when given.
 					if ((numberOfElements.HasValue)&&(numberOfElements.Value<1))
 					{
@@ -827,8 +828,9 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 				try
 				{
 					int lastNDays=ExtractIntegerArgumentValue(arguments, new string[] {"lnd:", "lastndays:"}, CliStrings.PrinterOptions);
-					// Alerts are limited to the last N days, where N must be at least one.
-					if (lastNDays<1)
+					// Alerts are limited to the last N days, where N must be at least one. A
+					// missing argument gives 0, which keeps the alerts of every day.
+					if ((lastNDays<1)&&(arguments.Any(item => (item.StartsWith("lnd:"))||(item.StartsWith("lastndays:")))))
 					{
 						WriteLine("Minimum value for last number of days argument is one day.");
 						return;
@@ -842,7 +844,9 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 				
 				try
 				{
-					numberOfElements=ExtractIntegerArgumentValue(arguments, new string[] {"netp:", "numeletoprint:"}, CliStrings.PrinterOptions);
+					// A missing count leaves numberOfElements null, so every alert is printed.
+					if (arguments.Any(item => (item.StartsWith("netp:"))||(item.StartsWith("numeletoprint:"))))
+						numberOfElements=ExtractIntegerArgumentValue(arguments, new string[] {"netp:", "numeletoprint:"}, CliStrings.PrinterOptions);
 					if ((numberOfElements.HasValue)&&(numberOfElements.Value<1))
 					{
 						WriteLine("Minimum number of elements to print is one.");
@@ -1045,6 +1049,8 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 
 			SqlServerInfo server=controller.GetServerInfo(registeredAgent, null);
 			DatabaseInfo database=server.Databases.Where(item => item.Name.ToLower()==databaseArg.ToLower()).FirstOrDefault();
+			if (database==null)
+				throw new Exception("Source database not found.");
 
 			return new LogShippingBackupCommand()
 			{
@@ -1349,7 +1355,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 		{
 			// extract data
 			int dd=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"dd:", "day:"}, CliStrings.OneTimeScheduler);
-			int mm=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"mm:", "month:"}, CliStrings.OneTimeScheduler);
+			int mm=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"mo:", "month:"}, CliStrings.OneTimeScheduler);
 			int yyyy=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"yyyy:", "year:"}, CliStrings.OneTimeScheduler);
 			int hh=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"hh:", "hours:"}, CliStrings.OneTimeScheduler);
 			int min=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"mm:", "minutes:"}, CliStrings.OneTimeScheduler);
@@ -1393,7 +1399,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 
 				return new DailySchedule(everyDays, new DailyOccurance(new Time(hh, min, ss)), new Duration(startDate, endDate));
 			}
-			else if (schedulerArgs.Where(item => (item.Contains("every"))||(item.Contains("ev"))).FirstOrDefault()!=null)
+			else if (schedulerArgs.Where(item => (item=="every")||(item=="ev")).FirstOrDefault()!=null)
 			{
 				int hh=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"hh:", "hours:"}, CliStrings.DailyScheduler);
 				int min=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"mm:", "minutes:"}, CliStrings.DailyScheduler);
@@ -1448,7 +1454,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 
 				return new WeeklySchedule(every, weeklays, new DailyOccurance(new Time(hh, min, ss)), new Duration(startDate, endDate));
 			}
-			else if (schedulerArgs.Where(item => (item.Contains("every"))||(item.Contains("ev"))).FirstOrDefault()!=null)
+			else if (schedulerArgs.Where(item => (item=="every")||(item=="ev")).FirstOrDefault()!=null)
 			{
 				int hh=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"hh:", "hours:"}, CliStrings.WeeklyScheduler);
 				int min=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"mm:", "minutes:"}, CliStrings.WeeklyScheduler);
@@ -1514,7 +1520,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 
 				return isOnDay ? new MonthlySchedule(onDay, every, new DailyOccurance(new Time(hh, min, ss)), new Duration(startDate, endDate)) : new MonthlySchedule(monthlySegment, weeklyDay, every, new DailyOccurance(new Time(hh, min, ss)), new Duration(startDate, endDate));
 			}
-			else if (schedulerArgs.Where(item => (item.Contains("every"))||(item.Contains("ev"))).FirstOrDefault()!=null)
+			else if (schedulerArgs.Where(item => (item=="every")||(item=="ev")).FirstOrDefault()!=null)
 			{
 				int hh=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"hh:", "hours:"}, CliStrings.MonthlyScheduler);
 				int min=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"mm:", "minutes:"}, CliStrings.MonthlyScheduler);
@@ -1608,7 +1614,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 		private DateTime ExtractStartDate(string[] schedulerArgs)
 		{
 			string sddArg=schedulerArgs.Where(item => (item.ToLower().Contains("sdd:"))||(item.ToLower().Contains("startday:"))).FirstOrDefault();
-			string smmArg=schedulerArgs.Where(item => (item.ToLower().Contains("smm:"))||(item.ToLower().Contains("startmonth:"))).FirstOrDefault();
+			string smmArg=schedulerArgs.Where(item => (item.ToLower().Contains("smo:"))||(item.ToLower().Contains("startmonth:"))).FirstOrDefault();
 			string syyyyArg=schedulerArgs.Where(item => (item.ToLower().Contains("syyyy:"))||(item.ToLower().Contains("startyear:"))).FirstOrDefault();
 
 			// A start date is built only when day, month and year are all present. Otherwise
@@ -1634,7 +1640,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 		private DateTime? ExtractEndDate(string[] schedulerArgs)
 		{
 			string sddArg=schedulerArgs.Where(item => (item.ToLower().Contains("edd:"))||(item.ToLower().Contains("endday:"))).FirstOrDefault();
-			string smmArg=schedulerArgs.Where(item => (item.ToLower().Contains("emm:"))||(item.ToLower().Contains("endmonth:"))).FirstOrDefault();
+			string smmArg=schedulerArgs.Where(item => (item.ToLower().Contains("emo:"))||(item.ToLower().Contains("endmonth:"))).FirstOrDefault();
 			string syyyyArg=schedulerArgs.Where(item => (item.ToLower().Contains("eyyyy:"))||(item.ToLower().Contains("endyear:"))).FirstOrDefault();
 
 			if ((sddArg!=null)&&(smmArg!=null)&&(syyyyArg!=null))
@@ -1658,9 +1664,9 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 		/// <returns></returns>
 		private int ExtractIntegerArgumentValue(string[] args, string[] keyWords, string exceptionTitle)
 		{
-			// Keywords are matched as substrings of the raw argument, case-sensitively, and the
-			// first argument containing either keyword wins.
-			string arg=args.Where(item => (item.Contains(keyWords[0])||(item.Contains(keyWords[1])))).FirstOrDefault();
+			// Keywords are matched at the start of the raw argument, case-sensitively, and the
+			// first argument starting with either keyword wins.
+			string arg=args.Where(item => (item.StartsWith(keyWords[0])||(item.StartsWith(keyWords[1])))).FirstOrDefault();
 			if (arg==null)
 			{
 				// A missing integer argument gives 0 rather than an error. Callers treat 0 as "not
@@ -1681,7 +1687,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 		/// <returns></returns>
 		private string ExtractStringArgumentValue(string[] args, string[] keyWords, string exceptionTitle)
 		{
-			string arg=args.Where(item => (item.Contains(keyWords[0])||(item.Contains(keyWords[1])))).FirstOrDefault();
+			string arg=args.Where(item => (item.StartsWith(keyWords[0])||(item.StartsWith(keyWords[1])))).FirstOrDefault();
 			// Unlike integer arguments, a missing string argument throws. The message names the
 			// short keyword.
 			if (arg==null)
@@ -1700,7 +1706,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 		/// <returns></returns>
 		private string ExtractPath(string[] args, string[] keyWords, string exceptionTitle)
 		{
-			string arg=args.Where(item => (item.Contains(keyWords[0])||(item.Contains(keyWords[1])))).FirstOrDefault();
+			string arg=args.Where(item => (item.StartsWith(keyWords[0])||(item.StartsWith(keyWords[1])))).FirstOrDefault();
 			if (arg==null)
 				throw new Exception(string.Format("{0}: {1} is unrecognized argument", exceptionTitle, keyWords[0]));
 
