@@ -9,7 +9,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// The backup console (J1-J6) against the dispatcher stand-in and its data file: instances
+    /// The backup console against the dispatcher stand-in and its data file: instances
     /// SQL1 (Sales, HR, Inventory) and SQL2 (Sales, Reports), the policy Nightly, one old alert.
     /// </summary>
     public sealed class BackupConsoleTests : IDisposable

@@ -5,7 +5,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// The usage text of both consoles (J7) and the command line rules of the CLI library.
+    /// The usage text of both consoles and the command line rules of the CLI library.
     /// </summary>
     public class CliTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// The scan console (J8): audit jobs saved in a CRD on the SQL Server stand-in.
+    /// The scan console: audit jobs saved in a CRD on the SQL Server stand-in.
     /// </summary>
     public sealed class ScanConsoleTests : IDisposable
     {

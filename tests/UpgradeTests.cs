@@ -8,7 +8,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// The upgrade program (J9) against a CRD on the SQL Server stand-in.
+    /// The upgrade program against a CRD on the SQL Server stand-in.
     /// </summary>
     public class UpgradeTests
     {

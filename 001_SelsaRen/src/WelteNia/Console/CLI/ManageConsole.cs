@@ -120,7 +120,7 @@ namespace WelteNia.Console.CLI
             if (splitValues.Length != 4)
                 return false;
 
-            return splitValues.All(r => byte.TryParse(r, out byte tempForParsing));
+            return splitValues.All(r => byte.TryParse(r, out _));
         }
 
         /// <summary>

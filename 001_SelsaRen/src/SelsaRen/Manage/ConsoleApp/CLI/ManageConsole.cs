@@ -196,7 +196,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 			command.UseInit=m_cliSwitches.UseInit.BooleanValue;
 			command.UseFormat=m_cliSwitches.UseFormat.BooleanValue;
 			// Log truncation is set only for transaction log backups.
-			command.TruncateTransactionLog=(command.BackupType==BackupType.TransactionLog) ? true : false;
+			command.TruncateTransactionLog=command.BackupType==BackupType.TransactionLog;
 
 			// Copy-only applies only to full and transaction log backups. For differential backups
 			// it keeps its default.
@@ -302,7 +302,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 			restoreCommand.Database=selectedDatabase !=null ? selectedDatabase.Name : m_cliSwitches.Databases.StringArray[0];
 			// A database not found on the server is restored as a new database under the name
 			// given.
-			restoreCommand.CreateNewDatabase=selectedDatabase==null ? true : false;
+			restoreCommand.CreateNewDatabase=selectedDatabase==null;
 			restoreCommand.KillExistingConnections=m_cliSwitches.KillAllConnections.BooleanValue;
 			restoreCommand.OverwriteExistingDatabase=m_cliSwitches.OverwriteExistingDatabase.BooleanValue;
 
@@ -660,9 +660,9 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 			if ((m_cliSwitches.BackupDestinations.StringArray==null)||(m_cliSwitches.BackupDestinations.StringArray.Length==0))
 				destinations.Add(Path.Combine(server.DefaultBackupDirectory, backupSetName + ".bak"));
 			else if ((m_cliSwitches.BackupDestinations.StringArray!=null)||(m_cliSwitches.BackupDestinations.StringArray.Length>0))
-				foreach (string destinion in m_cliSwitches.BackupDestinations.StringArray)
+				foreach (string destination in m_cliSwitches.BackupDestinations.StringArray)
 				{
-					destinations.Add(Path.Combine(destinion, backupSetName + ".bak"));
+					destinations.Add(Path.Combine(destination, backupSetName + ".bak"));
 				}
 
 			return destinations;
@@ -1168,16 +1168,16 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 					WriteLine(string.Format("Command [Action:{0} | SQLServer:{1} | Database:{2}]: Scheduled successfully", job.Command.Action, job.InstanceAddress.InstanceName, job.Command.DatabaseName));
 				}
 				else
-					ExtractCommand(controller, job);
+					ExecuteCommand(controller, job);
 			}
 		}
 
 		/// <summary>
-		/// Extracts the command.
+		/// Executes the command.
 		/// </summary>
 		/// <param name="controller">The controller.</param>
 		/// <param name="job">The job.</param>
-		private void ExtractCommand(CentralController controller, JobInfo job)
+		private void ExecuteCommand(CentralController controller, JobInfo job)
 		{
 			// A failed execution is reported and the loop in ProcessCommand carries on with the
 			// next job. Nothing is rolled back.
@@ -1383,7 +1383,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 			// Any argument containing "onceat" or "oat" selects a single run per day at hh:mm:ss.
 			// Otherwise an "every"/"ev" argument selects repeated runs between a start time and an
 			// end time.
-			bool occuranceOnce=schedulerArgs.Where(item => (item.Contains("onceat"))||(item.Contains("oat"))).FirstOrDefault()!=null ? true : false;
+			bool occuranceOnce=schedulerArgs.Where(item => (item.Contains("onceat"))||(item.Contains("oat"))).FirstOrDefault()!=null;
 			// Extract switches accordingly to the occurance value - occur once daily or occur multiple times daily
 			if (occuranceOnce)
 			{
@@ -1437,9 +1437,9 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 			string weekDaysArg=ExtractStringArgumentValue(schedulerArgs, new string[] {"wd:", "weekdays:"}, CliStrings.WeeklyScheduler);
 			// Week days are comma-separated and combined into one flag value. "mon,wed" gives
 			// Monday|Wednesday.
-			WeekDay weeklays=ExtractWeekDays(weekDaysArg.Split(new string[] {","}, StringSplitOptions.RemoveEmptyEntries));
+			WeekDay weekDays=ExtractWeekDays(weekDaysArg.Split(new string[] {","}, StringSplitOptions.RemoveEmptyEntries));
 
-			bool occuranceOnce=schedulerArgs.Where(item => (item.Contains("onceat"))||(item.Contains("oat"))).FirstOrDefault()!=null ? true : false;
+			bool occuranceOnce=schedulerArgs.Where(item => (item.Contains("onceat"))||(item.Contains("oat"))).FirstOrDefault()!=null;
 			// Extract switches accordingly to the occurance value - occur once daily or occur multiple times daily
 			if (occuranceOnce)
 			{
@@ -1452,7 +1452,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 				if ((startDate!=null)&&(endDate!=null)&&(startDate>=endDate))
 					throw new Exception("End date should be greater than start date");
 
-				return new WeeklySchedule(every, weeklays, new DailyOccurance(new Time(hh, min, ss)), new Duration(startDate, endDate));
+				return new WeeklySchedule(every, weekDays, new DailyOccurance(new Time(hh, min, ss)), new Duration(startDate, endDate));
 			}
 			else if (schedulerArgs.Where(item => (item=="every")||(item=="ev")).FirstOrDefault()!=null)
 			{
@@ -1470,7 +1470,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 				if ((startDate!=null)&&(endDate!=null)&&(startDate>=endDate))
 					throw new Exception("End date should be greater than start date");
 
-				return new WeeklySchedule(every, weeklays, new DailyOccurance(new Time(hh, min, 0), new Time(shh, smin, sss), new Time(ehh, emin, ess)), new Duration(startDate, endDate));
+				return new WeeklySchedule(every, weekDays, new DailyOccurance(new Time(hh, min, 0), new Time(shh, smin, sss), new Time(ehh, emin, ess)), new Duration(startDate, endDate));
 			}
 
 			return null;
@@ -1491,7 +1491,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 			int every=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"e:", "every:"}, CliStrings.MonthlyScheduler);
 			// Monthly runs use either a fixed day ("od:15") or a segment and week day
 			// ("on:first,mon"), which gives First and Monday.
-			bool isOnDay=schedulerArgs.Where(item => (item.Contains("od:"))||(item.Contains("onday:"))).FirstOrDefault()!=null ? true : false;
+			bool isOnDay=schedulerArgs.Where(item => (item.Contains("od:"))||(item.Contains("onday:"))).FirstOrDefault()!=null;
 			if (isOnDay)
 				onDay=ExtractIntegerArgumentValue(schedulerArgs, new string[] {"od:", "onday:"}, CliStrings.MonthlyScheduler);
 
@@ -1505,7 +1505,7 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 				weeklyDay=ExtractWeekDay(onArgs[1]);
 			}
 
-			bool occuranceOnce=schedulerArgs.Where(item => (item.Contains("onceat"))||(item.Contains("oat"))).FirstOrDefault()!=null ? true : false;
+			bool occuranceOnce=schedulerArgs.Where(item => (item.Contains("onceat"))||(item.Contains("oat"))).FirstOrDefault()!=null;
 			// Extract switches accordingly to the occurance value - occur once daily or occur multiple times daily
 			if (occuranceOnce)
 			{
@@ -1639,15 +1639,15 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 		/// <returns></returns>
 		private DateTime? ExtractEndDate(string[] schedulerArgs)
 		{
-			string sddArg=schedulerArgs.Where(item => (item.ToLower().Contains("edd:"))||(item.ToLower().Contains("endday:"))).FirstOrDefault();
-			string smmArg=schedulerArgs.Where(item => (item.ToLower().Contains("emo:"))||(item.ToLower().Contains("endmonth:"))).FirstOrDefault();
-			string syyyyArg=schedulerArgs.Where(item => (item.ToLower().Contains("eyyyy:"))||(item.ToLower().Contains("endyear:"))).FirstOrDefault();
+			string eddArg=schedulerArgs.Where(item => (item.ToLower().Contains("edd:"))||(item.ToLower().Contains("endday:"))).FirstOrDefault();
+			string emmArg=schedulerArgs.Where(item => (item.ToLower().Contains("emo:"))||(item.ToLower().Contains("endmonth:"))).FirstOrDefault();
+			string eyyyyArg=schedulerArgs.Where(item => (item.ToLower().Contains("eyyyy:"))||(item.ToLower().Contains("endyear:"))).FirstOrDefault();
 
-			if ((sddArg!=null)&&(smmArg!=null)&&(syyyyArg!=null))
+			if ((eddArg!=null)&&(emmArg!=null)&&(eyyyyArg!=null))
 			{
-				int dd=int.Parse(ExtractArgValue(sddArg));
-				int mm=int.Parse(ExtractArgValue(smmArg));
-				int yyyy=int.Parse(ExtractArgValue(syyyyArg));
+				int dd=int.Parse(ExtractArgValue(eddArg));
+				int mm=int.Parse(ExtractArgValue(emmArg));
+				int yyyy=int.Parse(ExtractArgValue(eyyyyArg));
 				return new DateTime(yyyy, mm, dd);
 			}
 
@@ -1674,7 +1674,6 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 				return 0;
 			}
 
-			string key=ExtractArgKey(arg);
 			return int.Parse(ExtractArgValue(arg));
 		}
 
@@ -1693,7 +1692,6 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 			if (arg==null)
 				throw new Exception(string.Format("{0}: {1} is unrecognized argument", exceptionTitle, keyWords[0]));
 
-			string key=ExtractArgKey(arg);
 			return ExtractArgValue(arg);
 		}
 
@@ -1714,9 +1712,9 @@ namespace SelsaRen.Manage.ConsoleApp.CLI
 			// after it. Colons inside the value survive, so "l:C:\Backups" gives "C:\Backups".
 			// ExtractArgValue would stop at the drive colon. Replace removes every occurrence of
 			// the key text, and it matches case-sensitively.
-			string finalValue=ExtractArgKey(arg);
-			finalValue=!finalValue.Contains(":") ? finalValue+":" : finalValue;
-			return arg.Replace(finalValue, "").Replace("\"","");
+			string key=ExtractArgKey(arg);
+			key=!key.Contains(":") ? key+":" : key;
+			return arg.Replace(key, "").Replace("\"","");
 		}
 
 		/// <summary>
