@@ -21,7 +21,7 @@ namespace BackEnd.Tests
         public BackupConsoleTests()
         {
             string dataFolder = Programs.NewDataFolder(out m_home);
-            string config = File.ReadAllText(Path.Combine(Programs.RepositoryRoot, "001_SelsaRen/src/SelsaRen/Manage/ConsoleApp/WelteNia.cfg"));
+            string config = File.ReadAllText(Path.Combine(Programs.RepositoryRoot, "src/SelsaRen/Manage/ConsoleApp/WelteNia.cfg"));
             File.WriteAllText(Path.Combine(dataFolder, "WelteNia.cfg"), config.Replace(":8731/", ":" + m_dispatcher.Port + "/"));
         }
 

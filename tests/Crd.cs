@@ -15,7 +15,7 @@ namespace BackEnd.Tests
     /// </summary>
     public sealed class Crd : IDisposable
     {
-        private readonly StandIn m_server = new StandIn("SqlServer.exe", "001_SelsaRen/src/SelsaRen/Manage/Shared/CentralRepositoryDatabase/CRD.sql");
+        private readonly StandIn m_server = new StandIn("SqlServer.exe", "src/SelsaRen/Manage/Shared/CentralRepositoryDatabase/CRD.sql");
 
         public SqlConnectionInfo ConnectionInfo
         {
